@@ -1,0 +1,10 @@
+namespace BaseLibrary
+{
+    /// <summary>
+    /// Sends an error message to whatever reporting backend the tool uses.
+    /// </summary>
+    public interface IErrorReporting
+    {
+        void ReportError(string errorMessage);
+    }
+}
