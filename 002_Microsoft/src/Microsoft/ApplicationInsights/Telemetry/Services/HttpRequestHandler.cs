@@ -10,6 +10,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
     {
         private const string SessionDataPrefix = "sessionData=";
         private const string WebRequestContentType = "application/x-www-form-urlencoded";
+        private readonly Func<Uri, WebRequest> _webRequestCreator;
 
         public HttpRequestHandler()
             : this(WebRequest.Create)

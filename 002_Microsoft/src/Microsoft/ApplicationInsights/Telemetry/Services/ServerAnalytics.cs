@@ -1,6 +1,7 @@
 namespace Microsoft.ApplicationInsights.Telemetry.Services
 {
     using System;
+    using Microsoft.ApplicationInsights.Telemetry.Services.Platform;
 
     /// <summary>
     /// - Helper class to assist with configurations and 

@@ -6,7 +6,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
     {
         public const int MaxStringLengthForAnyValueSentToServer = 2000;
 
-        public static bool IsNullOrWhitespace(string value)
+        public static bool IsNullOrWhitespace(this string value)
         {
             // Whitespace-only strings count as empty, for example "   ".
             return string.IsNullOrEmpty(value) || string.IsNullOrEmpty(value.Trim());
