@@ -40,6 +40,7 @@ namespace TelemetryLibrary
             {
                 TimeSpan elapsed = _watch.Elapsed;
                 _watch.Stop();
+                _isRunning = false;
 
                 _timingScope.Complete();
 
@@ -54,6 +55,7 @@ namespace TelemetryLibrary
             if (_isRunning)
             {
                 _watch.Stop();
+                _isRunning = false;
 
                 _timingScope.Cancel();
             }
@@ -73,6 +75,7 @@ namespace TelemetryLibrary
                 }
 
                 _timingScope.Dispose();
+                _isDisposed = true;
             }
         }
     }

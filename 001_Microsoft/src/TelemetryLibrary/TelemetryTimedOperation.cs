@@ -44,6 +44,7 @@ namespace TelemetryLibrary
             {
                 TimeSpan elapsed = _watch.Elapsed;
                 _watch.Stop();
+                _isRunning = false;
 
                 _timingScope.Complete();
                 _timedEvent.End();
@@ -59,6 +60,7 @@ namespace TelemetryLibrary
             if (_isRunning)
             {
                 _watch.Stop();
+                _isRunning = false;
 
                 _timingScope.Cancel();
                 _timedEvent.Cancel();
@@ -80,6 +82,7 @@ namespace TelemetryLibrary
 
                 _timingScope.Dispose();
                 _timedEvent.Dispose();
+                _isDisposed = true;
             }
         }
     }
