@@ -1,5 +1,6 @@
 // Stand-in for the servers that the tool talks to, for use on this machine only:
 //   /stats                          the Application Insights data collector (Collector.cs)
+//   /Services/ApplicationService.asmx  the application web service (ApplicationService.cs)
 // Start it with: mono StubServer.exe [http://localhost:8080/]
 // It prints a line for each request that it handles.
 using System;
@@ -19,9 +20,13 @@ namespace StubServer
                 prefix += "/";
             }
 
+            // The WCF service host listens on every address of the port, so this listener does
+            // too; both then share one socket.
+            var uri = new Uri(prefix);
             var listener = new HttpListener();
-            listener.Prefixes.Add(prefix);
+            listener.Prefixes.Add(uri.Scheme + "://*:" + uri.Port + "/");
             listener.Start();
+            ApplicationService.Start(prefix);
             Console.WriteLine("StubServer listening on " + prefix);
 
             while (listener.IsListening)
