@@ -1,6 +1,7 @@
 // Stand-in for the servers that the tool talks to, for use on this machine only:
 //   /stats                          the Application Insights data collector (Collector.cs)
 //   /Services/ApplicationService.asmx  the application web service (ApplicationService.cs)
+//   /tfs/DefaultCollection          a TFS collection (TfsCollection.cs)
 // Start it with: mono StubServer.exe [http://localhost:8080/]
 // It prints a line for each request that it handles.
 using System;
@@ -50,6 +51,10 @@ namespace StubServer
             if (path.Equals("/stats", StringComparison.OrdinalIgnoreCase))
             {
                 Collector.Handle(context);
+            }
+            else if (path.StartsWith(TfsCollection.CollectionPath, StringComparison.OrdinalIgnoreCase))
+            {
+                TfsCollection.Handle(context, path.Substring(TfsCollection.CollectionPath.Length));
             }
             else
             {

@@ -146,7 +146,7 @@ namespace TfsCreateProject
                         Convert.ToInt64(stopWatch.Elapsed.TotalSeconds));
 
                     WriteLine(ConsoleColor.Green,
-                        $"Your new team project \"{Arguments.TeamProjectName}\"" +
+                        $"Your new team project \"{Arguments.TeamProjectName}\" " +
                         "is now ready to be used.");
                 }
 
