@@ -21,6 +21,7 @@ namespace ConsoleLibrary
     {
         private readonly IEulaProvider _eulaProvider = new RegistryEulaProvider();
         private readonly IErrorReporting _errorReporting;
+        private readonly string _applicationServiceKey = ConfigurationManager.AppSettings["ApplicationServiceKey"];
 
         protected CommandLineUtility(AnalyticsType type)
         {
@@ -28,7 +29,7 @@ namespace ConsoleLibrary
             ExeNameWithoutExtension = Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location);
             AdditionalHelpText = string.Empty;
             Analytics = CreateRecorder(type);
-            _errorReporting = new ApplicationServiceErrorReporting(ConfigurationManager.AppSettings["ApplicationServiceKey"], ExeNameWithoutExtension);
+            _errorReporting = new ApplicationServiceErrorReporting(_applicationServiceKey, ExeNameWithoutExtension);
         }
 
         public T Arguments { get; private set; }
@@ -164,7 +165,7 @@ namespace ConsoleLibrary
             try
             {
                 RegisterApplicationStartupResult result = client.RegisterApplicationStartup(
-                    ConfigurationManager.AppSettings["ApplicationServiceKey"], ExeNameWithoutExtension, GetFileVersion(), null, new ArrayOfString());
+                    _applicationServiceKey, ExeNameWithoutExtension, GetFileVersion(), null, new ArrayOfString());
                 client.Close();
 
                 foreach (MessageInfo message in result?.Messages ?? new MessageInfo[0])
