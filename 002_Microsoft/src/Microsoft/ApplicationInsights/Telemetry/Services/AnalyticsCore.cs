@@ -66,8 +66,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
         {
             lock (this._lock)
             {
-                this.Configurations = this._configurationWatcher.GetConfigurations(this.Configurations);
-                this.Configurations.ApplicationInsightsId = applicationInsightsId;
+                this.ReadConfigurations(applicationInsightsId);
 
                 if (!this.Configurations.IsApplicationInsightsIdValid)
                 {
@@ -136,15 +135,22 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
         {
             lock (this._lock)
             {
-                string applicationInsightsId = this.Configurations.ApplicationInsightsId;
-                this.Configurations = this._configurationWatcher.GetConfigurations(this.Configurations);
-                this.Configurations.ApplicationInsightsId = applicationInsightsId;
+                this.ReadConfigurations(this.Configurations.ApplicationInsightsId);
 
                 if (this._dataSender != null)
                 {
                     this.RestartDataSender();
                 }
             }
+        }
+
+        /// <summary>
+        /// The settings of the file over the current ones, then the id (a blank one is ignored).
+        /// </summary>
+        private void ReadConfigurations(string applicationInsightsId)
+        {
+            this.Configurations = this._configurationWatcher.GetConfigurations(this.Configurations);
+            this.Configurations.ApplicationInsightsId = applicationInsightsId;
         }
 
         private void RestartDataSender()
