@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 namespace Tests
@@ -168,6 +169,47 @@ namespace Tests
                 Assert.Contains("The service ISCCProvider was not found at this URL.", tool.Output);
                 Assert.Contains("exception Microsoft.TeamFoundation.TeamFoundationServiceUnavailableException", tool.MonitorLog);
                 server.WaitForLine("ReportError TfsCreateProject: Microsoft.TeamFoundation.TeamFoundationServiceUnavailableException", Soon);
+            }
+        }
+
+        [Fact]
+        public void AVisualStudioUrlWithoutACollectionGetsDefaultCollection()
+        {
+            using (var server = new StubServerProcess())
+            {
+                var tool = new ToolRun(server);
+                tool.Run("/Collection:http://acme.visualstudio.com/ /Name:Iota /SourceControl:Git /Process:Agile /AcceptEula /Verbose", environment: new Dictionary<string, string> { { "http_proxy", server.BaseUrl } });
+
+                Assert.Contains("Fixed VSTS URL by appending /DefaultCollection.", tool.Output);
+                Assert.Contains("Connecting to TFS: http://acme.visualstudio.com/DefaultCollection", tool.Output);
+                server.WaitForLine("not found: GET /DefaultCollection/_apis/connectionData", Soon);
+            }
+        }
+
+        [Fact]
+        public void WithoutTheClientLibraryBesideItTheToolLooksUpVisualStudioInTheRegistry()
+        {
+            using (var server = new StubServerProcess())
+            {
+                var tool = new ToolRun(server);
+                string library = Directory.CreateDirectory(Path.Combine(tool.Root, "lib")).FullName;
+                foreach (string file in Directory.GetFiles(tool.ToolFolder, "Microsoft.TeamFoundation.*"))
+                {
+                    File.Move(file, Path.Combine(library, Path.GetFileName(file)));
+                }
+
+                var environment = new Dictionary<string, string> { { "MONO_PATH", library } };
+                string arguments = $"{tool.Collection} /Name:Kappa /SourceControl:Git /Process:Scrum /AcceptEula /Verbose";
+                tool.Run(arguments, environment: environment);
+                Assert.Equal(0, tool.ExitCode);
+                Assert.Contains("Could not detect VS 2015 installation directory (is VS 2015 installed?).", tool.Output);
+
+                string values = Directory.CreateDirectory(Path.Combine(tool.Root, "registry", "LocalMachine", "software", "microsoft", "visualstudio", "14.0")).FullName;
+                File.WriteAllText(Path.Combine(values, "values.xml"), "<values><value name=\"InstallDir\" type=\"string\">/opt/vs/IDE</value></values>");
+                tool.Run(arguments.Replace("Kappa", "Lambda"), environment: environment);
+                Assert.Equal(0, tool.ExitCode);
+                Assert.Contains("Note: Assembly Resolver is active.", tool.Output);
+                Assert.Contains("  Found path: /opt/vs/IDE/CommonExtensions\\Microsoft\\TeamFoundation\\Team Explorer", tool.Output);
             }
         }
     }
