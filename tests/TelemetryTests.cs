@@ -24,6 +24,7 @@ namespace Tests
                 operation.End();
             }
             recorder.TrackException(new InvalidOperationException($"failed on {Environment.MachineName} for {Environment.UserName}"));
+            recorder.TrackException(new ArgumentException("bad path", "path", new IOException("denied for " + Environment.UserName)));
             recorder.Stop();
 
             string[] log = File.ReadAllLines(AnalyticsMonitorFactory.GetLogFilePath(key));
@@ -34,6 +35,8 @@ namespace Tests
             Assert.DoesNotContain(log, l => l.Contains("timing Tool.Timed cancelled"));
             string exception = log.Single(l => l.Contains("exception System.InvalidOperationException"));
             Assert.Contains("failed on <value> for <value>", exception);
+            string argument = log.Single(l => l.Contains("exception System.ArgumentException"));
+            Assert.EndsWith("bad path Parameter name: path ---> System.IO.IOException: denied for <value>", argument);
         }
 
         [Fact]

@@ -38,6 +38,7 @@ namespace Tests
                 Assert.Contains("Waiting for the new team project to appear...", tool.Output);
                 Assert.Contains("done. Time elapsed: 00:00:", tool.Output);
                 Assert.Contains("Your new team project \"Beta\" is now ready to be used.", tool.Output);
+                server.WaitForLine("tfs: project Beta not found", Soon);
                 server.WaitForLine("tfs: project Beta is WellFormed", Soon);
                 Assert.Contains("value TfsCreateProject.ElapsedSeconds = ", tool.MonitorLog);
             }

@@ -90,6 +90,11 @@ namespace Microsoft.TeamFoundation.Client
                 return new ProjectAlreadyExistsException(error.message);
             }
 
+            if (error.typeKey == "ProjectDoesNotExistWithNameException")
+            {
+                return new ProjectDoesNotExistWithNameException(error.message);
+            }
+
             return new TeamFoundationServerException(error.message, e);
         }
 

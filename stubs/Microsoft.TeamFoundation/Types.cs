@@ -122,6 +122,14 @@ namespace Microsoft.TeamFoundation.Core.WebApi
         }
     }
 
+    public class ProjectDoesNotExistWithNameException : TeamFoundationServerException
+    {
+        public ProjectDoesNotExistWithNameException(string message)
+            : base(message)
+        {
+        }
+    }
+
     /// <summary>
     /// The projects of a collection; each call runs as a task, whose failure comes wrapped in an
     /// AggregateException when its Result is read.

@@ -4,10 +4,10 @@
 //                                 account that runs this program), its capabilities, not hosted
 //   GET  _apis/process/templates  the templates of ProcessTemplates.xml beside this program
 //   POST _apis/projects           queues a project: 409 when its name exists, 400 for an unknown
-//                                 templateTypeId or source control; it is CreatePending until
-//                                 ProjectReadySeconds (StubServer.exe.config) have passed, then
-//                                 WellFormed
-//   GET  _apis/projects/{name}    the project, or 404
+//                                 templateTypeId or source control; it can be read after
+//                                 ProjectVisibleSeconds (StubServer.exe.config), is CreatePending
+//                                 until ProjectReadySeconds have passed, then WellFormed
+//   GET  _apis/projects/{name}    the project, or 404 until it can be read
 // Any other path is not a collection and answers 404. Projects live in memory.
 using System;
 using System.Collections.Generic;
@@ -58,7 +58,7 @@ namespace StubServer
                     Projects.TryGetValue(name, out project);
                 }
 
-                if (project == null)
+                if (project == null || DateTime.UtcNow < project.VisibleAt)
                 {
                     Console.WriteLine("tfs: project {0} not found", name);
                     Error(context, 404, "ProjectDoesNotExistWithNameException", "TF200016: The following project does not exist: " + name + ".");
@@ -106,6 +106,7 @@ namespace StubServer
                 }
 
                 project.State = "CreatePending";
+                project.VisibleAt = DateTime.UtcNow.AddSeconds(double.Parse(ConfigurationManager.AppSettings["ProjectVisibleSeconds"] ?? "0"));
                 project.ReadyAt = DateTime.UtcNow.AddSeconds(double.Parse(ConfigurationManager.AppSettings["ProjectReadySeconds"] ?? "5"));
                 Projects.Add(project.Name, project);
             }
@@ -152,6 +153,9 @@ namespace StubServer
             public Dictionary<string, Dictionary<string, string>> Capabilities { get; set; }
 
             public string State { get; set; }
+
+            [ScriptIgnore]
+            public DateTime VisibleAt { get; set; }
 
             [ScriptIgnore]
             public DateTime ReadyAt { get; set; }

@@ -96,11 +96,12 @@ namespace TelemetryLibrary
         private void RemoveSensitiveData(Exception ex)
         {
             // Overwrites the message field through reflection because Message has no setter;
-            // GetField returns null for exception types that do not declare _message themselves,
-            // which throws and lands in the caller's catch.
-            ex.GetType().GetField("_message", 
-                BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(ex, RemoveSensitiveData(ex.Message));
+            // the field is declared by Exception itself, and its own text is sanitised, so a
+            // Message that a derived type extends (such as the parameter name) is not extended
+            // twice.
+            FieldInfo messageField = typeof(Exception).GetField("_message",
+                BindingFlags.NonPublic | BindingFlags.Instance);
+            messageField.SetValue(ex, RemoveSensitiveData((string)messageField.GetValue(ex) ?? ex.Message));
 
             // Recurses down the inner exception chain, sanitising each level.
             if (ex.InnerException != null)
@@ -116,9 +117,9 @@ namespace TelemetryLibrary
             values.Add(Environment.UserName);
             values.Add(Environment.UserDomainName);
 
-            // Names are joined unescaped into an alternation, for example "(?:PC1|bob|CORP)", so
+            // Names are escaped and joined into an alternation, for example "(?:PC1|bob|CORP)", so
             // each occurrence in any case becomes "<value>".
-            string pattern = "(?:" + string.Join("|", values) + ")";
+            string pattern = "(?:" + string.Join("|", values.ConvertAll(Regex.Escape)) + ")";
 
             string sanitized = Regex.Replace(textWithSensitiveData, pattern, "<value>", RegexOptions.IgnoreCase);
             return sanitized;

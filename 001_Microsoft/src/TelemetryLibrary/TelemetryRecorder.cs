@@ -120,9 +120,9 @@ namespace TelemetryLibrary
 
         private void RemoveSensitiveData(Exception ex)
         {
-            ex.GetType().GetField("_message",
-                BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(ex, RemoveSensitiveData(ex.Message));
+            FieldInfo messageField = typeof(Exception).GetField("_message",
+                BindingFlags.NonPublic | BindingFlags.Instance);
+            messageField.SetValue(ex, RemoveSensitiveData((string)messageField.GetValue(ex) ?? ex.Message));
 
             if (ex.InnerException != null)
             {
@@ -137,7 +137,7 @@ namespace TelemetryLibrary
             values.Add(Environment.UserName);
             values.Add(Environment.UserDomainName);
 
-            string pattern = "(?:" + string.Join("|", values) + ")";
+            string pattern = "(?:" + string.Join("|", values.ConvertAll(Regex.Escape)) + ")";
 
             string sanitized = Regex.Replace(textWithSensitiveData, pattern, "<value>", RegexOptions.IgnoreCase);
             return sanitized;

@@ -128,12 +128,19 @@ namespace TfsCreateProject
                     // WellFormed keeps this loop running.
                     while (state != ProjectState.WellFormed)
                     {
-                        // The project may not be retrievable immediately after queuing; errors
-                        // from this call are not caught here.
-                        var existingProject =
-                            projectClient.GetProject(Arguments.TeamProjectName).Result;
+                        // The project may not be retrievable immediately after queuing; until
+                        // it is, the loop keeps waiting.
+                        try
+                        {
+                            var existingProject =
+                                projectClient.GetProject(Arguments.TeamProjectName).Result;
 
-                        state = existingProject.State;
+                            state = existingProject.State;
+                        }
+                        catch (AggregateException ae)
+                        when (ae?.InnerException is ProjectDoesNotExistWithNameException)
+                        {
+                        }
                         Task.Delay(3000).Wait(); //wait three seconds
                         Write(".");
                     }
