@@ -41,10 +41,9 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
         private const string TimeStampFormat = @"O";
 
         /// <summary>
-        /// Hour-granular id. 5 March 2014 at 15:20 gives "5/3/2014 3". The "h" is a 12-hour clock,
-        /// so 03:xx and 15:xx on the same day give the same id.
+        /// Hour-granular id. 5 March 2014 at 15:20 gives "5/3/2014 15"; the "H" is a 24-hour clock.
         /// </summary>
-        private const string DefaultSessionIdFormat = @"d/M/yyyy h";
+        private const string DefaultSessionIdFormat = @"d/M/yyyy H";
 
         private static string sdkVersionValue;
 

@@ -54,9 +54,10 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
         /// <returns> A copy of the enqueued events.</returns>
         public IEnumerable<AnalyticsEvent> GetEvents()
         {
-            var events = this.analyticsEventlist;
+            IEnumerable<AnalyticsEvent> events;
             lock(lockObject)
             {
+                events = this.analyticsEventlist;
                 this.analyticsEventlist = new SynchronizedCollection<AnalyticsEvent>();
                 // Resetting the flag here lets the next batch reaching the threshold raise
                 // FlushBatch again.

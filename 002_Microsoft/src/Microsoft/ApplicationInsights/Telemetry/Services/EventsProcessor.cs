@@ -251,7 +251,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
         {
             if (null != beacons && beacons.Count > 0)
             {
-                this.TraceEventCount(beacons.Count);
+                this.TraceEventCount(Math.Min(count, beacons.Count - index));
                 string serializedData = this.Serialize(beacons, index, count);
 
                 // The body becomes "sessionData=" followed by the URL-encoded JSON.

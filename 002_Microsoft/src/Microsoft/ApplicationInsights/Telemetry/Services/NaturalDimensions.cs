@@ -70,9 +70,9 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
 
         public override int GetHashCode()
         {
-            // The hash comes from the dictionary object, not its contents, so instances that are
-            // equal can hash differently; keep this in mind before using them as keys.
-            return this.Properties.GetHashCode();
+            // The hash comes from the keys and the values ignoring case, so instances that are
+            // equal hash the same.
+            return this.Properties.Aggregate(0, (hash, p) => hash ^ StringComparer.OrdinalIgnoreCase.GetHashCode(p.Key) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(p.Value ?? string.Empty));
         }
 
         #endregion
