@@ -121,8 +121,7 @@ namespace TelemetryLibrary
             // each occurrence in any case becomes "<value>".
             string pattern = "(?:" + string.Join("|", values.ConvertAll(Regex.Escape)) + ")";
 
-            string sanitized = Regex.Replace(textWithSensitiveData, pattern, "<value>", RegexOptions.IgnoreCase);
-            return sanitized;
+            return Regex.Replace(textWithSensitiveData, pattern, "<value>", RegexOptions.IgnoreCase);
         }
 
         private string ToAppInsightsFeature(string featureName)

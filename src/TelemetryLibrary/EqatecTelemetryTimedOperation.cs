@@ -1,3 +1,4 @@
+using EQATEC.Analytics.Monitor;
 using System;
 using System.Diagnostics;
 
@@ -15,9 +16,9 @@ namespace TelemetryLibrary
         bool _isDisposed = false;
         Stopwatch _watch = null;
 
-        private global::EQATEC.Analytics.Monitor.TimingScope _timingScope;
+        private TimingScope _timingScope;
 
-        internal EqatecTelemetryTimedOperation(string featureName, global::EQATEC.Analytics.Monitor.TimingScope timingScope)
+        internal EqatecTelemetryTimedOperation(string featureName, TimingScope timingScope)
         {
             // An empty name is rejected as well as null.
             if (string.IsNullOrEmpty(featureName)) { throw new ArgumentNullException(nameof(featureName)); }

@@ -94,7 +94,7 @@ namespace TelemetryLibrary
             monitor.TrackFeatureValue(featureName, trackedValue);
             // The value travels as a "Value" property because LogEvent takes only a name and
             // properties.
-            ServerAnalytics.CurrentRequest.LogEvent(ToAppInsightsFeature(featureName), new Dictionary<string, object>() { { "Value", (object)trackedValue } });
+            ServerAnalytics.CurrentRequest.LogEvent(ToAppInsightsFeature(featureName), new Dictionary<string, object>() { { "Value", trackedValue } });
         }
 
         /// <summary>
@@ -139,8 +139,7 @@ namespace TelemetryLibrary
 
             string pattern = "(?:" + string.Join("|", values.ConvertAll(Regex.Escape)) + ")";
 
-            string sanitized = Regex.Replace(textWithSensitiveData, pattern, "<value>", RegexOptions.IgnoreCase);
-            return sanitized;
+            return Regex.Replace(textWithSensitiveData, pattern, "<value>", RegexOptions.IgnoreCase);
         }
 
         /// <summary>

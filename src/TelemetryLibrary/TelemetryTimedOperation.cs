@@ -1,3 +1,4 @@
+using EQATEC.Analytics.Monitor;
 using Microsoft.ApplicationInsights.Telemetry.Services;
 using System;
 using System.Diagnostics;
@@ -17,10 +18,10 @@ namespace TelemetryLibrary
         bool _isDisposed = false;
         Stopwatch _watch = null;
 
-        private global::EQATEC.Analytics.Monitor.TimingScope _timingScope;
+        private TimingScope _timingScope;
         private ITimedAnalyticsEvent _timedEvent;
 
-        internal TelemetryTimedOperation(string featureName, global::EQATEC.Analytics.Monitor.TimingScope timingScope, ITimedAnalyticsEvent timedEvent)
+        internal TelemetryTimedOperation(string featureName, TimingScope timingScope, ITimedAnalyticsEvent timedEvent)
         {
             if (string.IsNullOrEmpty(featureName)) { throw new ArgumentNullException(nameof(featureName)); }
             if (timingScope == null) { throw new ArgumentNullException(nameof(timingScope)); }

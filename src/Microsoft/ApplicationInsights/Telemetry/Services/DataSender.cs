@@ -2,6 +2,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
 {
     using System;
     using System.Diagnostics.CodeAnalysis;
+    using System.Linq;
     using System.Threading;
 
     /// <summary>
@@ -121,7 +122,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
                     var events = this.eventStore.GetEvents();
 
                     // If there are events in current session, serialize and upload them.
-                    if (System.Linq.Enumerable.Count<AnalyticsEvent>(events) > 0)
+                    if (events.Count() > 0)
                     {
                         this.eventsProcessor.SerializeAndUpload(events);
                     }

@@ -18,7 +18,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
         /// <summary>
         /// Gets or replaces the current events collection.
         /// </summary>
-        private volatile SynchronizedCollection<AnalyticsEvent> analyticsEventlist;
+        private volatile SynchronizedCollection<AnalyticsEvent> analyticsEventList;
 
         /// <summary>
         /// Raised at most once per filled batch. Further adds do not raise it again until GetEvents
@@ -33,7 +33,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
         /// </summary>
         public EventStore()
         {
-            this.analyticsEventlist = new SynchronizedCollection<AnalyticsEvent>();
+            this.analyticsEventList = new SynchronizedCollection<AnalyticsEvent>();
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
         {
             // Add runs outside lockObject. The SynchronizedCollection guards the list itself, and
             // the lock only covers the swap and the flag.
-            this.analyticsEventlist.Add(analyticsEvent);
+            this.analyticsEventList.Add(analyticsEvent);
             this.NotifyBatchListener();
         }
 
@@ -57,8 +57,8 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
             IEnumerable<AnalyticsEvent> events;
             lock(lockObject)
             {
-                events = this.analyticsEventlist;
-                this.analyticsEventlist = new SynchronizedCollection<AnalyticsEvent>();
+                events = this.analyticsEventList;
+                this.analyticsEventList = new SynchronizedCollection<AnalyticsEvent>();
                 // Resetting the flag here lets the next batch reaching the threshold raise
                 // FlushBatch again.
                 this.hasPendingGetRequest = false;
@@ -83,7 +83,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
                 // pending flag is already set.
                 if (handler != null && // Is someone listening?
                     !this.hasPendingGetRequest && // Are we waiting for GetEvents() to be issued?
-                    this.analyticsEventlist.Count >= BatchUploadSize) // Is there a need to flush?
+                    this.analyticsEventList.Count >= BatchUploadSize) // Is there a need to flush?
                 {
                     triggerFlushBatchEvent = true;
                     this.hasPendingGetRequest = true; // Update flag in same lock context so that we don't have to own lock when firing event.

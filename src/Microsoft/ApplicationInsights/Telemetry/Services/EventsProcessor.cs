@@ -295,9 +295,6 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
             if (null != beacons && beacons.Count > 0)
             {
                 var beaconsData = beacons.Skip(index).Take(count);
-                // beacons[0] is the first beacon of the whole list, so every batch from one call
-                // carries the same timestamp.
-                string timstamp = beacons[0].EventTimeInUtc;
                 // Each request has a fresh session GUID, sequence 1 and MoreData false. User and
                 // machine names are sent only when their settings are on; otherwise they are
                 // empty.
@@ -307,7 +304,9 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
                     MoreData = false,
                     SequenceId = 1,
                     SessionId = Guid.NewGuid().ToString(),
-                    TimeStampInUtc = timstamp,  // This should be upload time, which is same as the first event time in this design.
+                    // beacons[0] is the first beacon of the whole list, so every batch from one call
+                    // carries the same timestamp.
+                    TimeStampInUtc = beacons[0].EventTimeInUtc,  // This should be upload time, which is same as the first event time in this design.
                     IsDeveloperData = this._configurations.IsDeveloperMode,
                     DevName = this._configurations.CollectUserName ? Environment.UserName : string.Empty,
                     DevMachine = this._configurations.CollectMachineName ? Environment.MachineName : string.Empty

@@ -6,7 +6,7 @@ namespace Microsoft.ApplicationInsights.Telemetry.Services
     using System.Text;
     using System.Web;
 
-    internal partial class HttpRequestHandler : IHttpRequestHandler
+    internal class HttpRequestHandler : IHttpRequestHandler
     {
         private const string SessionDataPrefix = "sessionData=";
         private const string WebRequestContentType = "application/x-www-form-urlencoded";
